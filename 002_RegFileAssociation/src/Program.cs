@@ -33,7 +33,7 @@ namespace RegFileAssociation
         static string ExePath = string.Concat("\"", AppDomain.CurrentDomain.BaseDirectory, "EzMarket2.exe\",\"%1\"");
         static string IconPath = string.Concat(AppDomain.CurrentDomain.BaseDirectory, "xapIcon.ico");
 
-        static string Progid = "ezmarket.exe";
+        static string Progid = "ezmarket.xap";
 
         public static void RegisterUrlProtocol()
         {
