@@ -16,6 +16,7 @@ using EzMarket.Properties;
 using EzMarket.WP7Tools.XapTools;
 using System.Windows.Markup;
 using EzMarket.Windows;
+using RegFileAssociation;
 
 namespace EzMarket
 {
@@ -32,13 +33,16 @@ namespace EzMarket
         private static  XapViewModel xapViewModelDataContext;
         public static XapViewModel XapViewModelDataContext
         {
-            get { return xapViewModelDataContext; }
+            // Same lazy pattern as the device view model: one shared package view model.
+            get { return xapViewModelDataContext ?? (xapViewModelDataContext = new XapViewModel()); }
         }
 
         private static DeviceViewModel deviceViewModelDataContext;
         public static DeviceViewModel DeviceViewModelDataContext
         {
-            get { return deviceViewModelDataContext; }
+            // Created on first access and kept for the process lifetime, so every view shares this
+            // one instance.
+            get { return deviceViewModelDataContext ?? (deviceViewModelDataContext = new DeviceViewModel()); }
         }
 
         private static WindowViewModel windowViewModelDataContext;

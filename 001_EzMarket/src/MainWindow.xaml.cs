@@ -43,7 +43,7 @@ namespace EzMarket
             handled = false;
             // Another instance signals with this message, and the package path is read from a temp
             // file. "noArgs" means nothing was passed, so the window is only brought forward.
-            if (msg == UIInterop.WM_COPYDATA) // WM_COPYDATA
+            if (msg == WindowsFormsMessageCode.WM_COPYDATA) // WM_COPYDATA
             {
                 string result = XapTools.TryToReadStringFromTempFile();
                 if (result != "noArgs")

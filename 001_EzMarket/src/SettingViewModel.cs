@@ -6,6 +6,7 @@ using EzMarket.Tools;
 using System.Deployment.Application;
 using System.Diagnostics;
 using Microsoft.Win32;
+using RegFileAssociation;
 
 namespace EzMarket
 {

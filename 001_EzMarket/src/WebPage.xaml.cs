@@ -8,6 +8,14 @@ using EzMarket.Tools;
 
 namespace EzMarket
 {
+    public partial class WebPage : UserControl
+    {
+        public WebPage()
+        {
+            InitializeComponent();
+        }
+    }
+
     /// <summary>
     /// View model for the embedded store browser. Initiate must run before any command executes,
     /// because every command uses the browser it stores.

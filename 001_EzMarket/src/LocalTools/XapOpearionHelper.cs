@@ -6,7 +6,7 @@ using Ionic.Zip;
 using EzMarket.WP7Tools;
 using EzMarket.WP7Tools.XapTools;
 using EzMarket.Tools;
-using EzMarket.Tools.Crypto;
+using EzMarket.WP7Tools.Tools;
 
 using System.ComponentModel;
 using System.Windows;
@@ -15,8 +15,6 @@ using EzMarket.ViewModels;
 using EzMarket.Properties;
 using System.IO;
 using System.Xml.Serialization;
-using EzMarket.Models;
-using EzMarket.Pages;
 using System.Threading;
 
 namespace EzMarket.LocalTools

@@ -5,7 +5,6 @@ using System.Windows.Threading;
 using System.ComponentModel;
 using System.Collections.Specialized;
 using EzMarket.Tools;
-using EzMarket.WP7Tools.CommonTools;
 using EzMarket.WP7Tools.XapTools;
 
 namespace EzMarket.ViewModels

@@ -1,0 +1,10 @@
+namespace EzMarket
+{
+    public partial class XapBGIcon
+    {
+        public XapBGIcon()
+        {
+            InitializeComponent();
+        }
+    }
+}
