@@ -177,11 +177,11 @@ namespace EzMarket
                                 foreach (var item in e.Args)
                                 {
                                     path = item;
-                                    // Replace removes every comma in the path, not only the
-                                    // leading one.
+                                    // Only the leading comma the registry command adds is
+                                    // removed.
                                     if (path.StartsWith(","))
                                     {
-                                        path = path.Replace(",", "");
+                                        path = path.Substring(1);
 
                                     }
                                     FileInfo info = new FileInfo(path);
@@ -205,7 +205,7 @@ namespace EzMarket
                                 path = e.Args[0];
                                 if (path.StartsWith(","))
                                 {
-                                    path = path.Replace(",", "");
+                                    path = path.Substring(1);
 
                                 }
                                 FileInfo info = new FileInfo(path);
@@ -266,7 +266,7 @@ namespace EzMarket
 
             if (path.StartsWith(","))
             {
-                path = path.Replace(",", "");
+                path = path.Substring(1);
 
             }
             try

@@ -41,6 +41,8 @@ namespace EzMarket{
             }
         }
         private void ListView_SelectionChanged(object sender, SelectionChangedEventArgs e){
+            // The toolbar acts on the selection, so it shows only while something is selected.
+            VisualStateManager.GoToElementState(LayoutRoot, listView_DownloadXapCollection.SelectedItems.Count > 0 ? "ShowOperation" : "HideOperation", true);
         }
         private bool GetNewSelection(){
             // On an empty selection the previous snapshot is left as it was. Any item that is not

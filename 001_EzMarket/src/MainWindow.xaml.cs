@@ -131,15 +131,12 @@ namespace EzMarket
 
         protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
         {
-            if (isHide)
+            // With the tray setting off, a close exits like the tray menu's Exit, through the
+            // unfinished-operations prompt.
+            if (isHide && Properties.Settings.Default.HideToSysTrayAfterMainWindowClosed)
             {
-                if (Properties.Settings.Default.HideToSysTrayAfterMainWindowClosed)
-                {
-                    // When the tray setting is off, a normal close exits without the
-                    // unfinished-operations prompt.
-                    e.Cancel = true;
-                    QPan_MiniMizedToTuoPan();
-                }
+                e.Cancel = true;
+                QPan_MiniMizedToTuoPan();
             }
             else
             {

@@ -130,8 +130,14 @@ namespace EzMarket
                 if (_cleanUpImageCacheCmd == null)
                     _cleanUpImageCacheCmd = new DelegateCommand<object>((t) =>
                     {
-                        EzMarket.Properties.Settings.Default.Reset();
-                        EzMarket.WP7Tools.Properties.Settings.Default.Reset();
+                        // Deletes the downloaded images; a missing folder or a locked file is
+                        // left as it is.
+                        try
+                        {
+                            System.IO.Directory.Delete(WP7Tools.XapTools.FetchHelper.Image_Save_Temp_Path, true);
+                        }
+                        catch
+                        { }
                     });
 
                 return _cleanUpImageCacheCmd;

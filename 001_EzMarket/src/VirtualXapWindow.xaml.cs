@@ -23,6 +23,8 @@ namespace EzMarket
             var window = new VirtualXapWindow();
             window.detailView.Initiate(xap, window);
             window.Show();
+            // The details, then the icon and screenshots, load as the window opens.
+            ((VitualXapDetailViewModel)window.detailView.LayoutRoot.DataContext).DownloadThumbsCmd.Execute(xap);
         }
     }
 }

@@ -40,9 +40,9 @@ namespace EzMarket
                         // Removing the handler before adding it keeps one subscription per view
                         // model, so repeated clicks do not queue duplicate thumbnail and icon
                         // downloads.
-                        xap.FetchHelper.RunFetchItemUrlInfoAsync();
                         xap.FetchHelper.FetchItemUrlInfoCompleted -= FetchHelper_FetchItemUrlInfoCompleted;
                         xap.FetchHelper.FetchItemUrlInfoCompleted += FetchHelper_FetchItemUrlInfoCompleted;
+                        xap.FetchHelper.RunFetchItemUrlInfoAsync();
                     });
                 return _downloadThumbsCmd;
             }

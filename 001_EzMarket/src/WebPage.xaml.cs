@@ -248,28 +248,25 @@ namespace EzMarket
                     {
                         if (string.IsNullOrEmpty(locale)) return;
                         string path = e.Uri.Host + e.Uri.LocalPath;
-                        // A path longer than 68 characters is only truncated here and is never
-                        // checked, so only paths of 68 characters or fewer can be intercepted.
+                        // A path longer than 68 characters is cut to the prefix and the guid,
+                        // then checked like a shorter one.
                         if (path.Length > 68)
                         {
                             path = path.Remove(68);
                         }
-                        else
+                        // The prefix is compared case-insensitively against the current
+                        // locale.
+                        if (path.StartsWith(string.Format("www.windowsphone.com/{0}/apps/", locale), true, null))
                         {
-                            // The prefix is compared case-insensitively against the current
-                            // locale.
-                            if (path.StartsWith(string.Format("www.windowsphone.com/{0}/apps/", locale), true, null))
+                            string guid = XapTools.GetGuidFromZuneUrl(path, locale);
+                            // The browser navigation is cancelled only when a valid GUID is
+                            // extracted. Otherwise the page loads normally.
+                            if (XapTools.IsStringGuid(guid))
                             {
-                                string guid = XapTools.GetGuidFromZuneUrl(path, locale);
-                                // The browser navigation is cancelled only when a valid GUID is
-                                // extracted. Otherwise the page loads normally.
-                                if (XapTools.IsStringGuid(guid))
-                                {
-                                    VirtualXapWindow.Show(XapTools.GetXapFromGuid(guid));
-                                    e.Cancel = true;
-                                }
+                                VirtualXapWindow.Show(XapTools.GetXapFromGuid(guid));
+                                e.Cancel = true;
                             }
-                        }                        
+                        }
                     }
                 };
             webBrowser.Navigate(new Uri("http://homepage.example"));

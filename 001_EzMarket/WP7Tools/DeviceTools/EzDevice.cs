@@ -85,22 +85,23 @@ namespace EzMarket.WP7Tools.DeviceTools
             CurrentDeployXap = xap;
             bool uninstall = xap.Status == EzXapOperationStatus.WaitingForUninstall;
             Device device = ConnectionManager.CurrentDevice;
-            string appGuid = xap.AppGuid, genre = xap.AppProperties.Genre, iconPath = xap.AppProperties.IconPath, filePath = xap.FilePath;
+            string appGuid = xap.AppGuid, filePath = xap.FilePath;
             bool force = xap.ForeceDeploy;
 
             var worker = new BackgroundWorker { WorkerReportsProgress = true };
             worker.DoWork += (s, e) =>
             {
-                Guid productId = new Guid(appGuid);
                 if (uninstall)
                 {
-                    e.Result = Uninstall(device, productId);
+                    e.Result = Uninstall(device, new Guid(appGuid));
                     return;
                 }
-                string iconFile = ExtractIcon(filePath, iconPath);
+                // The genre and icon come from the package itself, whichever way it was filled.
+                XapProperties package = XapProperties.FromXapFile(filePath);
+                string iconFile = ExtractIcon(filePath, package.IconPath);
                 try
                 {
-                    e.Result = Deploy(device, productId, genre, iconFile, filePath, force, status => worker.ReportProgress(0, status));
+                    e.Result = Deploy(device, new Guid(package.ProductID), package.Genre, iconFile, filePath, force, status => worker.ReportProgress(0, status));
                 }
                 finally
                 {

@@ -40,9 +40,8 @@ namespace EzMarket.LocalTools
                 xap.XapCategory +
                 XapTools.GetRenamedXapFileName(xap, Settings.Default.XapNameFormat, Settings.Default.NameWithGuid));
             xap.SetProgress(0, EzXapOperationStatus.WaitingForDownloading);
-            // The completion handler is subscribed after the download starts. A download that
-            // finishes before the subscription would not be seen by it.
-            xap.RunFetchAndDownloadAsync(folderPath);
+            // The completion handler is subscribed before the download starts, so even a download
+            // that finishes at once is seen by it.
             xap.RunFetchAndDownloadCompleted +=
                 (s, e) =>
                 {
@@ -57,6 +56,7 @@ namespace EzMarket.LocalTools
                     //调用智能推送
                     App.DeviceViewModelDataContext.CurrentEzDevice.RunSmartDeployAsync(App.XapViewModelDataContext.DeployXapCol);
                 };
+            xap.RunFetchAndDownloadAsync(folderPath);
         }
 
         /// <summary>

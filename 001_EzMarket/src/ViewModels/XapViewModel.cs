@@ -356,7 +356,7 @@ namespace EzMarket.ViewModels
                     break;
                 case NotifyCollectionChangedAction.Move:
                     if (option == SyncOption.FullSync)
-                        col.Move(e.NewStartingIndex, e.OldStartingIndex);
+                        col.Move(e.OldStartingIndex, e.NewStartingIndex);
                     break;
                 case NotifyCollectionChangedAction.Remove:
                     if (option == SyncOption.Remove || option == SyncOption.FullSync)
