@@ -30,7 +30,7 @@ namespace EzMarket.Tests
         {
             Assert.Equal("AppProperties.AppName", XapTools.GridViewColumHeaderToXapModelPropertyName("应用名"));
             Assert.Equal("AppProperties.AppRatingStar", XapTools.GridViewColumHeaderToXapModelPropertyName("星级"));
-            Assert.Equal("AppProperties.AppSizeString", XapTools.GridViewColumHeaderToXapModelPropertyName("尺寸"));
+            Assert.Equal("AppProperties.AppSize", XapTools.GridViewColumHeaderToXapModelPropertyName("尺寸"));
             Assert.Equal("AppGuid", XapTools.GridViewColumHeaderToXapModelPropertyName("Guid"));
         }
     }

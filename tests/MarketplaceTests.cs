@@ -120,9 +120,10 @@ namespace EzMarket.Tests
 
             Assert.Equal("0b4d1e8c-6a57-4c52-9a2f-1d5f2a7c3e11", item.ProductID);
             Assert.Equal("3.5", item.AppRatingStar);
-            Assert.Equal("12", item.AppRatingCount);
+            Assert.Equal(12, item.AppRatingCount);
             Assert.Equal("2011-05-01", item.UpdateTime);
             Assert.Equal("2.5 MB", item.AppSizeString);
+            Assert.Equal(2621440, item.AppSize);
             Assert.Equal("HTC", item.MarketType);
             Assert.Equal("games", item.Category);
             Assert.Equal("11111111-2222-3333-4444-555555555555", item.ImageId);

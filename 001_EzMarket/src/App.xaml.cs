@@ -232,6 +232,7 @@ namespace EzMarket
                     {
                         Current.MainWindow = new MainWindow();
                         Current.MainWindow.Show();
+                        (Application.Current.MainWindow as MainWindow).InputXapList.IsChecked = true;
                     }
                     if(Settings.Default.DebugMode)
                     {

@@ -170,9 +170,9 @@ namespace EzMarket
             GridViewColumnHeader headerClicked = e.OriginalSource as GridViewColumnHeader;
             if (headerClicked != null)
             {
-                if ((string)headerClicked.Column.Header == "图标") return;
                 if (headerClicked.Role != GridViewColumnHeaderRole.Padding)
                 {
+                    if ((string)headerClicked.Column.Header == "图标") return;
                     ListSortDirection direction;
                     if (headerClicked != _lastHeaderClicked)
                     {

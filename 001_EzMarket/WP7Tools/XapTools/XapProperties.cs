@@ -47,10 +47,14 @@ namespace EzMarket.WP7Tools.XapTools
         public bool HasBigIcon { get; set; }
 
         public string AppRatingStar { get; set; }
-        public string AppRatingCount { get; set; }
+        public long AppRatingCount { get; set; }
         public string UpdateTime { get; set; }
-        public string DownloadCount { get; set; }
+        public long DownloadCount { get; set; }
         public string AppSizeString { get; set; }
+        /// <summary>
+        /// The size in bytes, which the size column sorts by.
+        /// </summary>
+        public long AppSize { get; set; }
         public string MarketType { get; set; }
         public string DownloadUrl { get; set; }
         public string ImageId { get; set; }
@@ -77,7 +81,8 @@ namespace EzMarket.WP7Tools.XapTools
                     properties = FromManifest(XDocument.Load(stream));
                 }
             }
-            properties.AppSizeString = FormatSize(new FileInfo(xapPath).Length);
+            properties.AppSize = new FileInfo(xapPath).Length;
+            properties.AppSizeString = FormatSize(properties.AppSize);
             return properties;
         }
 
@@ -171,8 +176,8 @@ namespace EzMarket.WP7Tools.XapTools
                 Developer = (string)entry.Elements(Catalog + "publisher").Elements(Catalog + "name").FirstOrDefault(),
                 Category = category == null ? "apps" : (string)category.Element(Catalog + "title"),
                 AppRatingStar = FormatRating((string)entry.Element(Catalog + "averageUserRating")),
-                AppRatingCount = (string)entry.Element(Catalog + "userRatingCount") ?? "0",
-                DownloadCount = (string)entry.Element(Catalog + "downloadCount") ?? "0",
+                AppRatingCount = ReadCount(entry.Element(Catalog + "userRatingCount")),
+                DownloadCount = ReadCount(entry.Element(Catalog + "downloadCount")),
                 MarketType = (string)entry.Element(Catalog + "store"),
                 DownloadUrl = (string)entry.Element(Catalog + "url"),
                 ImageId = NormalizeGuid((string)entry.Elements(Catalog + "image").Elements(Catalog + "id").FirstOrDefault()),
@@ -180,7 +185,11 @@ namespace EzMarket.WP7Tools.XapTools
                     .Select(s => NormalizeGuid((string)s.Element(Catalog + "id"))).ToList(),
             };
             long size;
-            if (long.TryParse((string)entry.Element(Catalog + "installSize"), out size)) properties.AppSizeString = FormatSize(size);
+            if (long.TryParse((string)entry.Element(Catalog + "installSize"), out size))
+            {
+                properties.AppSize = size;
+                properties.AppSizeString = FormatSize(size);
+            }
             DateTime updated;
             if (DateTime.TryParse((string)entry.Element(Atom + "updated"), CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal, out updated))
                 properties.UpdateTime = updated.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
@@ -215,6 +224,15 @@ namespace EzMarket.WP7Tools.XapTools
             string value = text.Trim();
             if (value.StartsWith("urn:uuid:", StringComparison.OrdinalIgnoreCase)) value = value.Substring(9);
             return Guid.TryParse(value, out guid) ? guid.ToString() : text;
+        }
+
+        /// <summary>
+        /// A whole number of the catalog; 0 when it is missing or no number.
+        /// </summary>
+        private static long ReadCount(XElement element)
+        {
+            long count;
+            return long.TryParse((string)element, NumberStyles.Integer, CultureInfo.InvariantCulture, out count) ? count : 0;
         }
 
         /// <summary>

@@ -137,7 +137,7 @@ namespace EzMarket.Tools
                 case "评价者": return "AppProperties.AppRatingCount";
                 case "更新": return "AppProperties.UpdateTime";
                 case "下载量": return "AppProperties.DownloadCount";
-                case "尺寸": return "AppProperties.AppSizeString";
+                case "尺寸": return "AppProperties.AppSize";
                 case "市场": return "AppProperties.MarketType";
                 case "Guid": return "AppGuid";
             }
