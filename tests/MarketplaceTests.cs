@@ -22,6 +22,7 @@ namespace EzMarket.Tests
         public readonly Guid NotesId = Guid.NewGuid();
         public readonly Guid RacerId = Guid.NewGuid();
         public readonly string NotesPath;
+        public readonly byte[][] NotesScreenshots = { new byte[] { 0x89, 1, 1 }, new byte[] { 0x89, 2, 2 } };
         private readonly CatalogServer _server;
 
         public MarketplaceFixture()
@@ -29,6 +30,9 @@ namespace EzMarket.Tests
             string folder = TestXap.NewFolder();
             NotesPath = TestXap.Build(folder, NotesId, "Alpha Notes");
             TestXap.Build(folder, RacerId, "Beta Racer", "apps.games");
+            File.WriteAllText(Path.ChangeExtension(NotesPath, ".reviews.txt"), "10\tLi\t好用\n7\tWang\tSlow, but fine\n6\tZhao\t一般\n");
+            File.WriteAllBytes(Path.ChangeExtension(NotesPath, ".1.png"), NotesScreenshots[0]);
+            File.WriteAllBytes(Path.ChangeExtension(NotesPath, ".2.png"), NotesScreenshots[1]);
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             string host = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
@@ -38,6 +42,7 @@ namespace EzMarket.Tests
             Settings.Default.ItemURL = host + "v3.2/{1}/apps/{0}?version=latest";
             Settings.Default.SearchURL = host + "v3.2/{0}/apps?q={1}&store={2}";
             Settings.Default.ReviewURL = host + "v3.2/{1}/apps/{0}/reviews/";
+            Settings.Default.ImageURL = host + "v3.2/{0}/image/{1}?width={2}&height={3}";
             Settings.Default.Locale = "zh-CN";
             Settings.Default.Store = "Zest";
         }
@@ -84,6 +89,41 @@ namespace EzMarket.Tests
             Assert.True(DownloadHelper.Download(new BackgroundWorker { WorkerReportsProgress = true }, new Uri(item.DownloadUrl), target));
             Assert.Equal(File.ReadAllBytes(_marketplace.NotesPath), File.ReadAllBytes(target));
             Assert.False(File.Exists(target + ".part"));
+        }
+
+        [Fact]
+        public void ReadItem_RatesFromTheReviewsAndListsTheScreenshotsThatDownload()
+        {
+            XapProperties item = FetchHelper.ReadItem(new Uri(string.Format(Settings.Default.ItemURL, _marketplace.NotesId, Settings.Default.Locale)));
+            Assert.Equal("3.8", item.AppRatingStar);
+            Assert.Equal(3, item.AppRatingCount);
+            Assert.Equal(2, item.ScreenshotIds.Count);
+            using (var client = new WebClient())
+            {
+                for (int i = 0; i < 2; i++)
+                {
+                    Assert.Equal(_marketplace.NotesScreenshots[i], client.DownloadData(string.Format(Settings.Default.ImageURL, Settings.Default.Locale, item.ScreenshotIds[i], 480, 800)));
+                }
+            }
+
+            XapProperties racer = FetchHelper.ReadItem(new Uri(string.Format(Settings.Default.ItemURL, _marketplace.RacerId, Settings.Default.Locale)));
+            Assert.Equal("0", racer.AppRatingStar);
+            Assert.Equal(0, racer.AppRatingCount);
+            Assert.Empty(racer.ScreenshotIds);
+        }
+
+        [Fact]
+        public void Reviews_AreTheLinesOfTheReviewsFileInOrder()
+        {
+            using (var client = new WebClient { Encoding = System.Text.Encoding.UTF8 })
+            {
+                var reviews = XapProperties.ReadReviews(XDocument.Parse(client.DownloadString(string.Format(Settings.Default.ReviewURL, _marketplace.NotesId, Settings.Default.Locale))));
+                Assert.Equal(new[] { "Li", "Wang", "Zhao" }, reviews.Select(r => r.Author));
+                Assert.Equal(new[] { "5", "3.5", "3" }, reviews.Select(r => r.Rating));
+                Assert.Equal(new[] { "好用", "Slow, but fine", "一般" }, reviews.Select(r => r.Content));
+
+                Assert.Empty(XapProperties.ReadReviews(XDocument.Parse(client.DownloadString(string.Format(Settings.Default.ReviewURL, _marketplace.RacerId, Settings.Default.Locale)))));
+            }
         }
 
         [Fact]

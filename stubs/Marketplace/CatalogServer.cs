@@ -1,5 +1,7 @@
 // A stand-in for the defunct Windows Phone marketplace catalog server (catalog.zune.net), written for
 // this project: it serves a catalog computed from a folder of .xap files, read once at start-up.
+// Beside name.xap the folder may hold name.reviews.txt (one review a line: rating 0-10, author and
+// text, split by tabs) and the screenshots name.1.png, name.2.png, ...
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -27,6 +29,19 @@ namespace EzMarket.Stubs.Marketplace
             public long Size;
             public bool HasIcon;
             public int Downloads;
+            public List<Review> Reviews;
+            public DateTime ReviewsUpdated;
+            /// <summary>
+            /// Each screenshot's image id and file, in order.
+            /// </summary>
+            public List<KeyValuePair<string, string>> Screenshots;
+        }
+
+        private class Review
+        {
+            public int Rating;
+            public string Author;
+            public string Text;
         }
 
         private readonly HttpListener _listener = new HttpListener();
@@ -41,14 +56,23 @@ namespace EzMarket.Stubs.Marketplace
                 {
                     XapProperties properties = XapProperties.FromXapFile(path);
                     var file = new FileInfo(path);
-                    _apps.Add(new App
+                    var reviews = new FileInfo(System.IO.Path.ChangeExtension(path, ".reviews.txt"));
+                    var app = new App
                     {
                         Properties = properties,
                         Path = path,
                         Updated = file.LastWriteTimeUtc,
                         Size = file.Length,
                         HasIcon = XapProperties.ReadFile(path, properties.IconPath) != null,
-                    });
+                        Reviews = reviews.Exists ? ReadReviews(reviews.FullName) : new List<Review>(),
+                        ReviewsUpdated = reviews.Exists ? reviews.LastWriteTimeUtc : file.LastWriteTimeUtc,
+                        Screenshots = new List<KeyValuePair<string, string>>(),
+                    };
+                    for (int i = 1; File.Exists(System.IO.Path.ChangeExtension(path, "." + i + ".png")); i++)
+                    {
+                        app.Screenshots.Add(new KeyValuePair<string, string>(Guid.NewGuid().ToString(), System.IO.Path.ChangeExtension(path, "." + i + ".png")));
+                    }
+                    _apps.Add(app);
                 }
                 catch (Exception e)
                 {
@@ -141,6 +165,9 @@ namespace EzMarket.Stubs.Marketplace
             {
                 App app = FindApp(segments[3]);
                 byte[] icon = app == null || !app.HasIcon ? null : XapProperties.ReadFile(app.Path, app.Properties.IconPath);
+                string screenshot = _apps.SelectMany(a => a.Screenshots)
+                    .Where(s => s.Key == XapProperties.NormalizeGuid(segments[3])).Select(s => s.Value).FirstOrDefault();
+                if (screenshot != null) icon = File.ReadAllBytes(screenshot);
                 if (icon == null) return false;
                 response.ContentType = "image/png";
                 response.ContentLength64 = icon.Length;
@@ -154,14 +181,20 @@ namespace EzMarket.Stubs.Marketplace
                 XElement entry = Entry(item, store);
                 entry.Add(Namespaces(),
                     new XElement(Atom + "content", new XAttribute("type", "html"), item.Properties.Description ?? ""),
-                    new XElement(Catalog + "screenshots"),
+                    new XElement(Catalog + "screenshots", item.Screenshots.Select(s =>
+                        new XElement(Catalog + "screenshot", new XElement(Catalog + "id", "urn:uuid:" + s.Key)))),
                     new XElement(Catalog + "url", "http://" + (request.Headers["Host"] ?? request.Url.Authority) + "/download/" + item.Properties.ProductID + ".xap"));
                 WriteXml(response, entry);
                 return true;
             }
             if (segments.Length == 5 && segments[4] == "reviews")
             {
-                WriteXml(response, new XElement(Atom + "feed", Namespaces()));
+                string updated = item.ReviewsUpdated.ToString("yyyy-MM-dd'T'HH:mm:ss'Z'", CultureInfo.InvariantCulture);
+                WriteXml(response, new XElement(Atom + "feed", Namespaces(), item.Reviews.Select(r => new XElement(Atom + "entry",
+                    new XElement(Atom + "updated", updated),
+                    new XElement(Atom + "author", new XElement(Atom + "name", r.Author)),
+                    new XElement(Atom + "content", new XAttribute("type", "text"), r.Text),
+                    new XElement(Catalog + "userRating", r.Rating)))));
                 return true;
             }
             return false;
@@ -189,8 +222,9 @@ namespace EzMarket.Stubs.Marketplace
                 new XElement(Atom + "title", new XAttribute("type", "text"), p.AppName ?? ""),
                 new XElement(Atom + "updated", app.Updated.ToString("yyyy-MM-dd'T'HH:mm:ss'Z'", CultureInfo.InvariantCulture)),
                 new XElement(Catalog + "version", p.Version ?? ""),
-                new XElement(Catalog + "averageUserRating", 0),
-                new XElement(Catalog + "userRatingCount", 0),
+                new XElement(Catalog + "averageUserRating", app.Reviews.Count == 0 ? "0"
+                    : app.Reviews.Average(r => r.Rating).ToString(CultureInfo.InvariantCulture)),
+                new XElement(Catalog + "userRatingCount", app.Reviews.Count),
                 new XElement(Catalog + "downloadCount", Thread.VolatileRead(ref app.Downloads)),
                 new XElement(Catalog + "installSize", app.Size),
                 new XElement(Catalog + "store", store),
@@ -199,6 +233,24 @@ namespace EzMarket.Stubs.Marketplace
                 new XElement(Catalog + "categories", new XElement(Catalog + "category",
                     new XElement(Catalog + "id", "windowsphone." + p.Category),
                     new XElement(Catalog + "title", p.Category))));
+        }
+
+        /// <summary>
+        /// The reviews of a name.reviews.txt; a line that is not rating, author and text is skipped.
+        /// </summary>
+        private static List<Review> ReadReviews(string path)
+        {
+            var reviews = new List<Review>();
+            foreach (string line in File.ReadAllLines(path))
+            {
+                string[] parts = line.Split(new[] { '\t' }, 3);
+                int rating;
+                if (parts.Length == 3 && int.TryParse(parts[0], NumberStyles.Integer, CultureInfo.InvariantCulture, out rating))
+                    reviews.Add(new Review { Rating = rating, Author = parts[1], Text = parts[2] });
+                else if (line.Trim() != "")
+                    Console.Error.WriteLine("Skipped a review of " + path + ": " + line);
+            }
+            return reviews;
         }
 
         private static void WriteXml(HttpListenerResponse response, XElement root)
