@@ -65,12 +65,13 @@ namespace EzMarket.Stubs.Marketplace
                         Size = file.Length,
                         HasIcon = XapProperties.ReadFile(path, properties.IconPath) != null,
                         Reviews = reviews.Exists ? ReadReviews(reviews.FullName) : new List<Review>(),
-                        ReviewsUpdated = reviews.Exists ? reviews.LastWriteTimeUtc : file.LastWriteTimeUtc,
+                        ReviewsUpdated = reviews.LastWriteTimeUtc,
                         Screenshots = new List<KeyValuePair<string, string>>(),
                     };
-                    for (int i = 1; File.Exists(System.IO.Path.ChangeExtension(path, "." + i + ".png")); i++)
+                    string screenshot;
+                    for (int i = 1; File.Exists(screenshot = System.IO.Path.ChangeExtension(path, "." + i + ".png")); i++)
                     {
-                        app.Screenshots.Add(new KeyValuePair<string, string>(Guid.NewGuid().ToString(), System.IO.Path.ChangeExtension(path, "." + i + ".png")));
+                        app.Screenshots.Add(new KeyValuePair<string, string>(Guid.NewGuid().ToString(), screenshot));
                     }
                     _apps.Add(app);
                 }
