@@ -49,5 +49,26 @@ namespace EzMarket.Tests
             string command = (string)root.OpenSubKey(@"shell\open\command").GetValue(null);
             Assert.EndsWith("EzMarket2.exe\",\"%1\"", command);
         }
+
+        [Fact]
+        public void CheckUrlAssociationCmd_ChecksTheLinkSchemeAndNotTheFileAssociation()
+        {
+            AssociationTools.RegisterUrlProtocol();
+            using (RegistryKey command = Registry.ClassesRoot.CreateSubKey(@"xapfile\shell\open\command"))
+            {
+                command.SetValue(null, "other.exe");
+            }
+            var settings = new SettingViewModel();
+
+            settings.CheckUrlAssociationCmd.Execute(null);
+            Assert.True(settings.IsFileAssociated);
+
+            using (RegistryKey command = Registry.ClassesRoot.CreateSubKey(@"ezmarket\shell\open\command"))
+            {
+                command.SetValue(null, "other.exe");
+            }
+            settings.CheckUrlAssociationCmd.Execute(null);
+            Assert.False(settings.IsFileAssociated);
+        }
     }
 }

@@ -165,6 +165,12 @@ namespace EzMarket
             base.OnClosing(e);
         }
 
+        protected override void OnClosed(EventArgs e)
+        {
+            App.DeviceViewModelDataContext.CurrentEzDevice.ConnectionManager.PropertyChanged -= ConnectionManager_PropertyChanged;
+            base.OnClosed(e);
+        }
+
         private void Button_Click(object sender, RoutedEventArgs e)
         {
             // The button toggles between NormalView and DetailView.

@@ -95,7 +95,9 @@ namespace EzMarket
         private void comboBox_DeviceSelection_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // SelectedIndex is used as an index into Devices, which relies on the combo's items
-            // being Devices in the same order.
+            // being Devices in the same order. A cleared selection (-1) leaves CurrentDevice as
+            // it is.
+            if (comboBox_DeviceSelection.SelectedIndex < 0) return;
             App.DeviceViewModelDataContext.CurrentEzDevice.ConnectionManager.CurrentDevice= App.DeviceViewModelDataContext.CurrentEzDevice.ConnectionManager.Devices[comboBox_DeviceSelection.SelectedIndex];
         }
 

@@ -24,9 +24,12 @@ namespace EzMarket
             get { return _currentXap; }
             set
             {
+                // The window follows the Status of whichever package it shows.
                 if (_currentXap != value)
                 {
+                    if (_currentXap != null) _currentXap.PropertyChanged -= CurrentXap_PropertyChanged;
                     _currentXap = value; NotifyPropertyChanged("CurrentXap");
+                    if (_currentXap != null) _currentXap.PropertyChanged += CurrentXap_PropertyChanged;
                 }
             }
         }
@@ -145,8 +148,8 @@ namespace EzMarket
             // itself.
             btn_Deploy.DataContext = App.DeviceViewModelDataContext;
             btn_Unistall.DataContext = App.DeviceViewModelDataContext;
+            App.DeviceViewModelDataContext.CurrentEzDevice.ConnectionManager.RunConnectCompleted -= ConnectionManager_RunConnectCompleted;
             App.DeviceViewModelDataContext.CurrentEzDevice.ConnectionManager.RunConnectCompleted += ConnectionManager_RunConnectCompleted;
-            CurrentXap.PropertyChanged += CurrentXap_PropertyChanged;
             // The command ignores its argument, which is the checkbox's IsChecked, and just flips
             // IsModifyPanelShown.
             SwitchBoolValueCommand = new DelegateCommand<bool>(t => { IsModifyPanelShown = !IsModifyPanelShown; });
@@ -197,6 +200,7 @@ namespace EzMarket
         protected override void OnClosed(EventArgs e)
         {
             App.DeviceViewModelDataContext.CurrentEzDevice.ConnectionManager.RunConnectCompleted -= ConnectionManager_RunConnectCompleted;
+            CurrentXap = null;
             base.OnClosed(e);
         }
 

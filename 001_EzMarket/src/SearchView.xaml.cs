@@ -260,10 +260,12 @@ namespace EzMarket
 
         private void btn_CopyDownloadUri_Click(object sender, RoutedEventArgs e)
         {
+            // The selection is copied here, as the task runs while it may change.
+            var selectedXaps = new System.Collections.Generic.List<EzXap>(App.XapViewModelDataContext.SelectedVitualXaps);
             Task.Factory.StartNew(() =>
             {
                 string uris = "";
-                foreach (var item in App.XapViewModelDataContext.SelectedVitualXaps)
+                foreach (var item in selectedXaps)
                 {
                     item.FetchHelper.FetchInfoFromItemUrl();
                     uris += item.DownloadUrl + "\n";

@@ -185,7 +185,7 @@ namespace EzMarket
                 if (_checkUrlAssociationCmd == null)
                     _checkUrlAssociationCmd = new DelegateCommand<object>((t) =>
                     {
-                        IsFileAssociated = AssociationTools.CheckFileAssociation();
+                        IsFileAssociated = AssociationTools.CheckUrlAssociation();
                     });
 
                 return _checkUrlAssociationCmd;

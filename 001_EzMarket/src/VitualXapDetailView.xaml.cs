@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Ink;
@@ -18,15 +19,19 @@ namespace EzMarket
         public void Initiate(EzXap xap, VirtualXapWindow container)
         {
             Container = container;
+            EventHandler<FetchReviewCompletedEventArgs> reviewCompleted = null;
+            // The package outlives the window, so its handlers are removed when the window closes.
             Container.Closed += (e, m) =>
             {
+                xap.FetchHelper.FetchReviewCompleted -= reviewCompleted;
+                xap.FetchHelper.FetchItemUrlInfoCompleted -= FetchHelper_FetchItemUrlInfoCompleted;
                 xap = null;
             };
             (this.LayoutRoot.DataContext as VitualXapDetailViewModel).Initiate(xap, container);
 
             // ItemsSource is set before the null check, so a null list empties the reviews while
             // the loading text stays shown.
-            xap.FetchHelper.FetchReviewCompleted += (s, e) =>
+            xap.FetchHelper.FetchReviewCompleted += reviewCompleted = (s, e) =>
             {
                 this.listView_Review.ItemsSource = e.ReviewList;
                 if (e.ReviewList == null)

@@ -144,6 +144,7 @@ namespace EzMarket
             // The download commands close this window, so Initiate must run before they execute.
             _container = window;
             CurrentXap = xap;
+            _container.Closed += (s, e) => xap.FetchHelper.FetchItemUrlInfoCompleted -= FetchHelper_FetchItemUrlInfoCompleted;
         }
 
         private void ShowDownloadListView()

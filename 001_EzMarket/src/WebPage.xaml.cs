@@ -241,8 +241,8 @@ namespace EzMarket
                 };
             webBrowser.Navigating += (s, e) =>
                 {
-                    // The busy flag is set before the interception check, and it is still set when
-                    // a navigation is cancelled below.
+                    // The busy flag is set before the interception check and cleared again when a
+                    // navigation is cancelled below, since Navigated does not follow a cancel.
                     this.IsNavigating = true;
                     if (Properties.Settings.Default.HijackWebbrowser)
                     {
@@ -265,6 +265,7 @@ namespace EzMarket
                             {
                                 VirtualXapWindow.Show(XapTools.GetXapFromGuid(guid));
                                 e.Cancel = true;
+                                this.IsNavigating = false;
                             }
                         }
                     }

@@ -13,7 +13,7 @@ namespace EzMarket
         /// Click reuses the ButtonBase click routed event, so handlers see it as an ordinary button
         /// click.
         /// </summary>
-        public static readonly RoutedEvent ClickEvent = ButtonBase.ClickEvent.AddOwner(typeof(RoutedEventHandler));
+        public static readonly RoutedEvent ClickEvent = ButtonBase.ClickEvent.AddOwner(typeof(ZuneCloseButton));
         public ZuneCloseButton()
         {
             InitializeComponent();

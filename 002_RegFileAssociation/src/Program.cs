@@ -57,7 +57,10 @@ namespace RegFileAssociation
 
             command.SetValue(null, iconPath);
 
-            // Closes only the root; the subkeys opened from it are left to be released later.
+            command.Close();
+            open.Close();
+            shell.Close();
+            defIcon.Close();
             root.Close();
         }
 
@@ -92,6 +95,24 @@ namespace RegFileAssociation
             if (Convert.ToString(command.GetValue(null)) != ExePath)
                 result = false;
 
+            command.Close();
+            open.Close();
+            shell.Close();
+            iconPath.Close();
+            root.Close();
+            return result;
+        }
+        /// <summary>
+        /// 检查链接关联是否正常
+        /// </summary>
+        public static bool CheckUrlAssociation()
+        {
+            // True only when the key is still a link scheme and its open command is the one
+            // written by RegisterUrlProtocol.
+            RegistryKey root = Registry.ClassesRoot.CreateSubKey("ezmarket");
+            RegistryKey command = root.CreateSubKey(@"shell\open\command");
+            bool result = root.GetValue("URL Protocol") != null && Convert.ToString(command.GetValue(null)) == ExePath;
+            command.Close();
             root.Close();
             return result;
         }
@@ -162,6 +183,9 @@ namespace RegFileAssociation
 
             RegistryKey keyXDeployCommand = keyXDeploy.CreateSubKey("command");
             keyXDeployCommand.SetValue(null, ExePath);
+            keyXDeployCommand.Close();
+            keyXDeploy.Close();
+            shell.Close();
             root.Close();
 
 
@@ -196,6 +220,9 @@ namespace RegFileAssociation
             RegistryKey open = shell.CreateSubKey("open");
             RegistryKey command = open.CreateSubKey("command");
             command.SetValue(null, ExePath);
+            command.Close();
+            open.Close();
+            shell.Close();
         }
     }
 }

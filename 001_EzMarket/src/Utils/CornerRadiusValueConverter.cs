@@ -22,8 +22,8 @@ namespace EzMarket.Utils
             // Change this value using the parameter
             if (parameter != null)
             {
-                // double.Parse uses the current thread culture, not the culture argument.
-                doubleValue *= double.Parse(parameter.ToString());
+                // The parameter is written in XAML, so it is read with the invariant culture.
+                doubleValue *= double.Parse(parameter.ToString(), System.Globalization.CultureInfo.InvariantCulture);
             }
 
             // Return a CornerRadius

@@ -16,7 +16,7 @@ namespace EzMarket.ViewModels
                 // Event fires only when a different instance is assigned.
                 if (_currentEzDevice != value) {
                     this._currentEzDevice = value;
-                    NotifyPropertyChanged("CurrentDevice");
+                    NotifyPropertyChanged("CurrentEzDevice");
                 }
             }
         }

@@ -40,9 +40,9 @@ namespace EzMarket.ViewModels
                 if (_operateXapCol != value)
                 {
 
-                    NotifyPropertyChanging("OperatiingXapCollection");
+                    NotifyPropertyChanging("OperateXapCol");
                     _operateXapCol = value;
-                    NotifyPropertyChanged("OperatiingXapCollection");
+                    NotifyPropertyChanged("OperateXapCol");
                 }
             }
         }
@@ -55,9 +55,9 @@ namespace EzMarket.ViewModels
             {
                 if (_deployXapCol != value)
                 {
-                    NotifyPropertyChanging("DeployinXapCollection");
+                    NotifyPropertyChanging("DeployXapCol");
                     _deployXapCol = value;
-                    NotifyPropertyChanged("DeployinXapCollection");
+                    NotifyPropertyChanged("DeployXapCol");
                 }
             }
         }
