@@ -34,7 +34,6 @@ namespace EzMarket
             HwndSource source = PresentationSource.FromVisual(this) as HwndSource;
             if (source != null)
             {
-                IntPtr handle = source.Handle;
                 source.AddHook(WndProc);
             }
         }
@@ -68,7 +67,7 @@ namespace EzMarket
                 }
                 handled = true;
             }
-            if (msg == 90)
+            if (msg == WindowsFormsMessageCode.WM_COPYDATA + 16)
             {
                 // The temp file text is the first argument of the ItemURL format and the locale is
                 // the second.

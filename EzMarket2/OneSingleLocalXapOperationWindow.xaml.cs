@@ -86,8 +86,6 @@ namespace EzMarket
             HwndSource source = HwndSource.FromVisual(this) as HwndSource;
             if (source != null)
             {
-                // Get this window's handle
-                IntPtr hwnd = source.Handle;
                 source.AddHook(new HwndSourceHook(WndProc));
             }
         }
@@ -96,9 +94,9 @@ namespace EzMarket
                                        IntPtr wParam, IntPtr lParam, ref bool handled)
         {
             handled = false;
-            // For message 74 the package name is read from a temp file, not from wParam or lParam.
+            // For WM_COPYDATA the package name is read from a temp file, not from wParam or lParam.
             // The window is re-pointed at that package and the message is marked handled.
-            if (msg == 74)
+            if (msg == WindowsFormsMessageCode.WM_COPYDATA)
             {
                 var xapNameWaitOperate = XapTools.TryToReadStringFromTempFile();
 
@@ -106,9 +104,9 @@ namespace EzMarket
                 Initiate();
                 handled = true;
             }
-            // Message 90 opens a virtual package window for the id in the temp file. Handled stays
-            // false, so later hooks still see the message.
-            if (msg == 90)
+            // WM_COPYDATA + 16 opens a virtual package window for the id in the temp file. Handled
+            // stays false, so later hooks still see the message.
+            if (msg == WindowsFormsMessageCode.WM_COPYDATA + 16)
             {
                 var vxapid = XapTools.TryToReadStringFromTempFile();
                 // ItemURL receives the id as {0} and the locale as {1}.
@@ -134,7 +132,7 @@ namespace EzMarket
 
         /// <summary>
         /// This constructor skips Initiate, so DataContext and SwitchBoolValueCommand stay unset
-        /// until message 74 arrives.
+        /// until WM_COPYDATA arrives.
         /// </summary>
         public OneSingleLocalXapOperationWindow()
         {
