@@ -24,8 +24,8 @@ namespace EzMarket
         private void Icon_Drop(object sender, System.Windows.DragEventArgs e)
         {
             //取得预览图
-            string files = ((string[])e.Data.GetData(DataFormats.FileDrop)) .GetValue(0).ToString();
-            var iconImage=new System.Windows.Media.Imaging.BitmapImage(new Uri(files));
+            string filePath = ((string[])e.Data.GetData(DataFormats.FileDrop))[0];
+            var iconImage=new System.Windows.Media.Imaging.BitmapImage(new Uri(filePath));
             foreach (EzXap xap in App.XapViewModelDataContext.SelectedLoaclXaps)
             {
                 xap.WillSetIcon = iconImage;
@@ -37,8 +37,8 @@ namespace EzMarket
         /// </summary>
         private void BigIcon_Drop(object sender, System.Windows.DragEventArgs e)
         {
-            string files = ((string[])e.Data.GetData(DataFormats.FileDrop)) .GetValue(0).ToString();
-            var iconImage=new System.Windows.Media.Imaging.BitmapImage(new Uri(files));
+            string filePath = ((string[])e.Data.GetData(DataFormats.FileDrop))[0];
+            var iconImage=new System.Windows.Media.Imaging.BitmapImage(new Uri(filePath));
             foreach (EzXap xap in App.XapViewModelDataContext.SelectedLoaclXaps)
             {
                 xap.WillSetBigIcon = iconImage;

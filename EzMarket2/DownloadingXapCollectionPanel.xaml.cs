@@ -148,7 +148,7 @@ namespace EzMarket{
             EzXap xap = control.Tag as EzXap;
             // Folder is DownloadFolder followed directly by the category name, with '/' turned
             // into '\'.
-            string dir = (Properties.Settings.Default.DownloadFolder + xap.XapCategory.ToString()).Replace("/", "\\");
+            string dir = (Properties.Settings.Default.DownloadFolder + xap.XapCategory).Replace("/", "\\");
             // Created first so the folder opens even before anything has been downloaded. An
             // existing folder is kept as is.
             Directory.CreateDirectory(dir);

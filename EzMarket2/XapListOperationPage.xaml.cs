@@ -144,13 +144,13 @@ namespace EzMarket
             switch (fieldName)
             {
                 case "WillResumable":
-                    return (bool?)xap.WillResumable;
+                    return xap.WillResumable;
                 case "Will32Bit":
-                    return (bool?)xap.Will32Bit;
+                    return xap.Will32Bit;
                 case "WillBigIcon":
-                    return (bool?)xap.WillBigIcon;
+                    return xap.WillBigIcon;
                 case "WillInSetting":
-                    return (bool?)xap.WillInSetting;
+                    return xap.WillInSetting;
             }
             return null;
         }

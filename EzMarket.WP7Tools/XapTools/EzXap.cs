@@ -32,9 +32,8 @@ namespace EzMarket.WP7Tools.XapTools
             Initiate();
             ItemUrl = itemUrl;
             _appProperties = new XapProperties();
-            var guidSegment = itemUrl.Segments.Select(s => XapProperties.NormalizeGuid(Uri.UnescapeDataString(s.Trim('/'))))
+            AppGuid = itemUrl.Segments.Select(s => XapProperties.NormalizeGuid(Uri.UnescapeDataString(s.Trim('/'))))
                 .FirstOrDefault(s => { Guid g; return Guid.TryParse(s, out g); });
-            AppGuid = guidSegment;
         }
 
         private void Initiate()
