@@ -26,7 +26,7 @@ namespace EzMarket
         /// The named mutex is the single-instance guard. isCreated is false when another process
         /// already holds the name.
         /// </summary>
-        private Mutex m = new Mutex(initiallyOwned, "MyTest", out isCreated);
+        private Mutex mutex = new Mutex(initiallyOwned, "MyTest", out isCreated);
         private static bool initiallyOwned = true;
         private static bool isCreated;
 
@@ -298,7 +298,7 @@ namespace EzMarket
             {
                 item.Close();
             }
-            m.ReleaseMutex();
+            mutex.ReleaseMutex();
             base.OnExit(e);
         }
 

@@ -118,21 +118,21 @@ namespace EzMarket
         /// </summary>
         private bool? GetIsIndeterminate(string fieldName)
         {
-            var trueFliper = new List<bool?>();
-            var falseFliper = new List<bool?>();
+            var trueValues = new List<bool?>();
+            var falseValues = new List<bool?>();
             foreach (var item in App.XapViewModelDataContext.SelectedLoaclXaps)
             {
                 // fieldName must be one of the names GetFieldValue handles. For any other name it
                 // returns null, and .Value throws.
                 var fieldValue = (bool?)GetFieldValue(item, fieldName);
-                if (fieldValue.Value) trueFliper.Add(fieldValue);
-                else falseFliper.Add(fieldValue);
+                if (fieldValue.Value) trueValues.Add(fieldValue);
+                else falseValues.Add(fieldValue);
             }
 
             // Example: with 3 selected and 2 true, neither list reaches 3, so the result is null.
             // With an empty selection both counts are 0 and the result is true.
-            if (trueFliper.Count == App.XapViewModelDataContext.SelectedLoaclXaps.Count) return true;
-            else if (falseFliper.Count == App.XapViewModelDataContext.SelectedLoaclXaps.Count) return false;
+            if (trueValues.Count == App.XapViewModelDataContext.SelectedLoaclXaps.Count) return true;
+            else if (falseValues.Count == App.XapViewModelDataContext.SelectedLoaclXaps.Count) return false;
             else return null;
         }
 

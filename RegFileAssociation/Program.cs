@@ -37,15 +37,13 @@ namespace RegFileAssociation
 
         public static void RegisterUrlProtocol()
         {
-            string iconPath = "\"" + AppDomain.CurrentDomain.BaseDirectory + "EzMarket2.exe\",\"%1\"";
-
             RegistryKey root = Registry.ClassesRoot.CreateSubKey("ezmarket");
 
             root.SetValue(null, "URL:EzMarket Protocol");
 
             // Windows only needs this value to exist to treat the key as a link scheme; its
             // content here is the command string.
-            root.SetValue("URL Protocol", iconPath );
+            root.SetValue("URL Protocol", ExePath);
 
             RegistryKey defIcon = root.CreateSubKey("DefaultIcon");
 
@@ -55,7 +53,7 @@ namespace RegFileAssociation
 
             RegistryKey command = open.CreateSubKey("command");
 
-            command.SetValue(null, iconPath);
+            command.SetValue(null, ExePath);
 
             command.Close();
             open.Close();
@@ -84,10 +82,10 @@ namespace RegFileAssociation
 
             //IconPath
             RegistryKey root = Registry.ClassesRoot.CreateSubKey("xapfile");
-            RegistryKey iconPath = root.CreateSubKey("DefaultIcon");
+            RegistryKey defIcon = root.CreateSubKey("DefaultIcon");
             // Convert.ToString turns a missing value into an empty string, so an absent
             // DefaultIcon counts as a mismatch rather than an error.
-            if (Convert.ToString(iconPath.GetValue(null)) != IconPath)
+            if (Convert.ToString(defIcon.GetValue(null)) != IconPath)
                 result = false;
             RegistryKey shell = root.CreateSubKey("shell");
             RegistryKey open = shell.CreateSubKey("open");
@@ -98,7 +96,7 @@ namespace RegFileAssociation
             command.Close();
             open.Close();
             shell.Close();
-            iconPath.Close();
+            defIcon.Close();
             root.Close();
             return result;
         }
@@ -123,8 +121,8 @@ namespace RegFileAssociation
             root.SetValue("FriendlyTypeName", "Windows Phone 7 应用程序安装包");
 
             // 图标
-            RegistryKey iconPath = root.CreateSubKey("DefaultIcon");
-            iconPath.SetValue(null, IconPath);
+            RegistryKey defIcon = root.CreateSubKey("DefaultIcon");
+            defIcon.SetValue(null, IconPath);
 
             CreateShellOpenCommand(root);
 
@@ -205,8 +203,8 @@ namespace RegFileAssociation
             RegistryKey root = Registry.ClassesRoot.CreateSubKey("xapfile");
 
             // 图标
-            RegistryKey iconPath = root.CreateSubKey("DefaultIcon");
-            iconPath.SetValue(null, IconPath);
+            RegistryKey defIcon = root.CreateSubKey("DefaultIcon");
+            defIcon.SetValue(null, IconPath);
 
             CreateShellOpenCommand(root);
 
